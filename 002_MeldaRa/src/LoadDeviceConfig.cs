@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml;
-using static MeldaRa.GameControllerInfo;
+using static MeldaRa.MelraRenDeviceInfo;
 
 namespace MeldaRa
 {

@@ -64,8 +64,8 @@ namespace MeldaRa
                 hold_radioButton.IsChecked = true;
             }
 
-            // A switch type of None shows the skipped message whatever switchButton holds.
-            if (m_SensitivityStruct.sensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.None)
+            // A switch type of Skip shows the skipped message whatever switchButton holds.
+            if (m_SensitivityStruct.sensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip)
             {
                 if (m_SensitivityStruct.switchButton != "")
                 {

@@ -380,7 +380,7 @@ namespace MeldaRa
         }
 
         /// <summary>
-        /// Flips the level between One and Two. In Single behaviour the mapping's Action text is
+        /// Flips the level between One and Two. In Toggle behaviour the mapping's Action text is
         /// spoken as well.
         /// </summary>
         private static void ChangeSensitivity(MappingItem item, EmbJoystick joystick)
@@ -388,7 +388,7 @@ namespace MeldaRa
             CommonClass.wojlog("ChangeSensitivity");
             DeviceConfigData di = joystick.MelrarenDeviceInfo.ConfigInfo;
             di.SelectedSensitivity = joystick.MelrarenDeviceInfo.ConfigInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.One ? DeviceConfigData.SEL_SENS.Two : DeviceConfigData.SEL_SENS.One;
-            if (joystick.MelrarenDeviceInfo.ConfigInfo.SensitivitySwitchBehavior == DeviceConfigData.SENS_SW_BEHABIOR.Single && item.Action.Length > 0)
+            if (joystick.MelrarenDeviceInfo.ConfigInfo.SensitivitySwitchBehavior == DeviceConfigData.SENS_SW_BEHABIOR.Toggle && item.Action.Length > 0)
             {
                 // Action must hold exactly two comma-separated phrases. The new level's enum value
                 // picks which one is spoken. Any other count speaks nothing.
@@ -768,10 +768,10 @@ namespace MeldaRa
                                 // so the output is exactly 0.
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
                                 // Level-one sensitivity is used when SensitivitySwitchType is
-                                // Left, when the switch is assigned to the other stick, or when
+                                // Skip, when the switch is assigned to the other stick, or when
                                 // level One is selected. Level two applies only when none of these
                                 // hold.
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_X1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Left_X2_Sensitivity / 100.0);
                                 // Recentres 0..65535 onto -32768..32767. For example, 49152 gives
@@ -785,7 +785,7 @@ namespace MeldaRa
                                 // The inverted form centres on 32767, so the dead zone gives 0 and
                                 // the full range maps from 32767 down to -32768.
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_X1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Left_X2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
@@ -794,7 +794,7 @@ namespace MeldaRa
                             else if (targetName == "Left Y")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_Y1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Left_Y2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
@@ -803,7 +803,7 @@ namespace MeldaRa
                             else if (targetName == "Left Y Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_Y1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Left_Y2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
@@ -815,7 +815,7 @@ namespace MeldaRa
                                 // Same selection as for the left stick, except that the right
                                 // stick falls back to level one when the switch is assigned to the
                                 // left stick.
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_X1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Right_X2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
@@ -824,7 +824,7 @@ namespace MeldaRa
                             else if (targetName == "Right X Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_X1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Right_X2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
@@ -833,7 +833,7 @@ namespace MeldaRa
                             else if (targetName == "Right Y")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_Y1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Right_Y2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
@@ -842,7 +842,7 @@ namespace MeldaRa
                             else if (targetName == "Right Y Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Left || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
                                     jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_Y1_Sensitivity / 100.0);
                                 else sens = (double)(jsonConfig.Right_Y2_Sensitivity / 100.0);
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);

@@ -49,4 +49,23 @@ namespace MeldaRa
         }
 
     }
+
+    /// <summary>
+    /// The language menu's order, which is also the column order of the translation file.
+    /// </summary>
+    public enum TranslateUILanguage
+    {
+        English,
+        Russian,
+        German,
+        Spanish,
+        Indonesian,
+        Romanian,
+        Portuguese,
+        Italian,
+        Polish,
+        French,
+        Japanese,
+        Korean
+    }
 }
