@@ -92,6 +92,9 @@ namespace MeldaRa
             ChangeV_From(!item.IsChecked, "Autostart_menuItem");
 
             notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            // An icon kept in resources is shown only once created; efficiency mode would
+            // throttle the emulation, so it stays off.
+            notifyIcon.ForceCreate(false);
 
             backgroundWorker1 = new BackgroundWorker();
             backgroundWorker1.DoWork += BackgroundWorker1_DoWork;
@@ -1802,7 +1805,7 @@ namespace MeldaRa
                             cmb.ShowDialog();
                             if (cmb.result == MessageBoxResult.Yes)
                             {
-                                Process.Start(newVersionPath);
+                                Process.Start(new ProcessStartInfo(newVersionPath) { UseShellExecute = true });
                             }
                         }));
                     }
