@@ -2353,6 +2353,7 @@ namespace MeldaRa
                     accentColor.Color.G.ToString() + "," +
                     accentColor.Color.B.ToString() + "," +
                     accentColor.Color.A.ToString());
+                xmlManager.WriteElement("OverlayTextColor", Overlay.TextColorRGB.AsString());
 
                 xmlManager.WriteEndElement();
 
