@@ -55,6 +55,7 @@ namespace MeldaRa
 
         private static List<AttachedPad> controllers = new List<AttachedPad>();
         private AttachedPad pad;
+        private System.Reflection.PropertyInfo[] axisProperties;
         private Thread pollThread;
         private volatile bool stopPolling;
 
@@ -75,6 +76,7 @@ namespace MeldaRa
             // The product and vendor ids name the model, so a saved configuration finds the same
             // kind of pad again.
             DeviceTypeName = Utils.GetPidVidFromGuid(pad.ProductGuid.ToString());
+            axisProperties = Array.ConvertAll(pad.AxisNames, typeof(InputDeviceState).GetProperty);
             IsConnected = true;
             pollThread = new Thread(Poll) { IsBackground = true };
             pollThread.Start();
@@ -107,9 +109,9 @@ namespace MeldaRa
 
         private void ReadState()
         {
-            for (int i = 0; i < pad.AxisNames.Length; i++)
+            for (int i = 0; i < axisProperties.Length; i++)
             {
-                typeof(InputDeviceState).GetProperty(pad.AxisNames[i]).SetValue(_InputDeviceState, pad.Axes[i]);
+                axisProperties[i].SetValue(_InputDeviceState, pad.Axes[i]);
             }
             // Hundredths of a degree round to the nearest of the eight directions; centred is 8.
             int pov = pad.Pov < 0 ? 8 : (pad.Pov + 2250) / 4500 % 8;
