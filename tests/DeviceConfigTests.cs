@@ -119,6 +119,8 @@ namespace MeldaRa.Tests
         [Fact]
         public void ASlotWithNoDeviceTypeIsSkipped()
         {
+            // SaveConfig leaves out a pad with no device info, so slot 0 has no device type.
+            joysticks[0].MelrarenDeviceInfo = null;
             joysticks[1].MelrarenDeviceInfo = NewInfo(joysticks[1]);
 
             List<MelraRenDeviceInfo> loaded = LoadDeviceConfig.ParseConfig(SaveAsXml(), joysticks.Length);

@@ -89,6 +89,10 @@ namespace MeldaRa.Tests
             Assert.Equal(1, second.Index);
             Assert.Equal("0b13045e", second.DeviceTypeName);
             Assert.True(second.IsConnected);
+            // A bound pad has its device info before any configuration is applied.
+            Assert.Equal("Pad Two", second.MelrarenDeviceInfo.GetName());
+            Assert.Equal("0b13045e", second.MelrarenDeviceInfo.GetTypeName());
+            Assert.Equal(-1, second.ConfigIndex);
         }
 
         [Fact]
@@ -157,10 +161,10 @@ namespace MeldaRa.Tests
             Assert.Equal(80, joystick.BatteryLevel);
             Assert.True(joystick.IsCharging);
 
-            // MainWindow sets -1 to ask for a fresh report of an unchanged level.
+            // MainWindow sets -1 to ask for a fresh report of an unchanged level; it comes at once.
             joystick.BatteryLevel = -1;
-            Assert.True(batteryReports.Wait(5000));
             Assert.Equal(80, joystick.BatteryLevel);
+            Assert.True(batteryReports.Wait(0));
         }
 
         [Fact]

@@ -48,11 +48,25 @@ namespace MeldaRa
         /// </summary>
         public bool IsOnRelease { get; set; }
         /// <summary>
-        /// -1 when unknown. Setting -1 asks for a fresh report on the next read.
+        /// -1 when unknown. Setting -1 on a bound pad takes its present level at once, and raises
+        /// UpdateBatteryStatus when the pad has a battery.
         /// </summary>
-        public int BatteryLevel { get; set; } = -1;
+        public int BatteryLevel
+        {
+            get { return batteryLevel; }
+            set
+            {
+                batteryLevel = value;
+                if (value == -1)
+                {
+                    ReadBattery();
+                }
+            }
+        }
         public bool IsCharging { get; private set; }
 
+        private int batteryLevel = -1;
+        private readonly object batteryLock = new object();
         private static List<AttachedPad> controllers = new List<AttachedPad>();
         private AttachedPad pad;
         private System.Reflection.PropertyInfo[] axisProperties;
@@ -77,6 +91,8 @@ namespace MeldaRa
             // kind of pad again.
             DeviceTypeName = Utils.GetPidVidFromGuid(pad.ProductGuid.ToString());
             axisProperties = Array.ConvertAll(pad.AxisNames, typeof(InputDeviceState).GetProperty);
+            // A bound pad always has its device info; a matching saved configuration replaces it.
+            MelrarenDeviceInfo = new MelraRenDeviceInfo(DeviceName, DeviceTypeName, "", index);
             IsConnected = true;
             pollThread = new Thread(Poll) { IsBackground = true };
             pollThread.Start();
@@ -95,16 +111,30 @@ namespace MeldaRa
                     isFirstRead = false;
                     UpdateAxes?.Invoke(this, EventArgs.Empty);
                 }
-                if (BatteryLevel != pad.BatteryLevel || IsCharging != pad.IsCharging)
-                {
-                    BatteryLevel = pad.BatteryLevel;
-                    IsCharging = pad.IsCharging;
-                    UpdateBatteryStatus?.Invoke(this, EventArgs.Empty);
-                }
+                ReadBattery();
                 Thread.Sleep(1);
             }
             IsConnected = false;
             Disconnected?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Takes the pad's battery level and charging state, and raises UpdateBatteryStatus when
+        /// they changed. The poll thread and the BatteryLevel setter both call it, so one change is
+        /// reported once.
+        /// </summary>
+        private void ReadBattery()
+        {
+            AttachedPad p = pad;
+            lock (batteryLock)
+            {
+                if (p != null && (batteryLevel != p.BatteryLevel || IsCharging != p.IsCharging))
+                {
+                    batteryLevel = p.BatteryLevel;
+                    IsCharging = p.IsCharging;
+                    UpdateBatteryStatus?.Invoke(this, EventArgs.Empty);
+                }
+            }
         }
 
         private void ReadState()

@@ -68,6 +68,7 @@ namespace MeldaRa
                 new CustomMsgBox(null, "MelraRen XInput Emulator Adaptive is already running", "GarvaZa",
                     MessageBoxButton.OK, MessageBoxImage.Warning).ShowDialog();
                 Application.Current.Shutdown();
+                return;
             }
 
             InitializeComponent();
@@ -835,7 +836,7 @@ namespace MeldaRa
             }
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private void Window_ContentRendered(object sender, EventArgs e)
         {
             OnRenderingDone();
         }
