@@ -440,9 +440,9 @@ namespace MeldaRa
                 direction = val < 0 ? " [-]" : " [+]";
             }
 
-            // On steps 0 to 17 with As Pedal checked, the moved axis is captured as a pedal
-            // instead of the button.
-            if (maxIndex > -1 && currentStep >= 0 && currentStep <= 17 &&
+            // On steps 0 to Dpad_DownRight with As Pedal checked, the moved axis is captured as a
+            // pedal instead of the button.
+            if (maxIndex > -1 && currentStep >= 0 && currentStep <= (int)XboxControls.Dpad_DownRight &&
                 buttonAsPedal_checkBox.IsChecked == true)
             {
                 input_textBox.Text = "Pedal " + axesNames[maxIndex] + direction;
