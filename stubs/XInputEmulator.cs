@@ -5,7 +5,6 @@
 public class XInputEmulator
 {
     private bool isOpen;
-    private XInputEmulator_.XInput_Contorls_Status lastReport;
 
     public bool IsActive { get; private set; }
 
@@ -31,7 +30,6 @@ public class XInputEmulator
 
     public void Report(XInputEmulator_.XInput_Contorls_Status status, ref byte leftMotor, ref byte rightMotor, ref bool isChanged)
     {
-        lastReport = status;
         isChanged = false;
     }
 }
