@@ -173,8 +173,9 @@ namespace MeldaRa
                             {
                                 // The source is a property of the device state object, read by
                                 // reflection on every output pass. A name with no matching
-                                // property gives null here.
+                                // property gives null here, and the row is left out.
                                 PropertyInfo propInfo = joysticks[i]._InputDeviceState.GetType().GetProperty(joyText);
+                                if (propInfo == null) continue; //No such axis on the device state.
                                 string xText = item.XboxGamepad;
                                 if (xText.IndexOf("Trigger ") != -1)
                                 {
@@ -196,6 +197,7 @@ namespace MeldaRa
                             if (joyText.IndexOf("[") == -1)
                             {
                                 PropertyInfo propInfo = joysticks[i]._InputDeviceState.GetType().GetProperty(joyText);
+                                if (propInfo == null) continue; //No such axis on the device state.
                                 string xText = item.XboxGamepad;
                                 // A pedal may drive triggers, sticks, bumpers, d-pad or buttons.
                                 // Any other target leaves Source unset.
