@@ -2529,7 +2529,7 @@ namespace MeldaRa
             Overlay overlay = new Overlay(joysticks != null && filePath != "",  melraRenDeviceInfo, openFileDialogInitialDirectory) { Owner = this };
             Opacity = 0.4;
             overlay.ShowDialog();
-            notSaved = overlay.IsChanged;
+            notSaved |= overlay.IsChanged;
             Opacity = 1;
         }
 
