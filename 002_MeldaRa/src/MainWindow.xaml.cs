@@ -2061,7 +2061,7 @@ namespace MeldaRa
             System.Drawing.Color accentColor = System.Drawing.Color.FromArgb(bgColor.A, bgColor.R, bgColor.G, bgColor.B);
             string name = Translations.GetTextById(449, "Select Accent Color");
             UnicodeEncoding uniEncoding = new UnicodeEncoding();
-            byte[] nameBytes = uniEncoding.GetBytes(name);
+            byte[] nameBytes = uniEncoding.GetBytes(name + "\0");
             System.Drawing.Color color = System.Drawing.ColorTranslator.FromWin32(GetColor(Handle, System.Drawing.ColorTranslator.ToWin32(accentColor), nameBytes));
             ThemesManager.Refresh(System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B));
             dataGrid.Background = ThemesManager.GetHoverBrush();

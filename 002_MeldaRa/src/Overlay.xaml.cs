@@ -410,8 +410,9 @@ namespace MeldaRa
                     255, TextColorRGB.R, TextColorRGB.G, TextColorRGB.B);
             string infoText = Translations.GetTextById(
                                     463, "Select Text Color");
-            // The title is passed to the native side as UTF-16 bytes, two bytes per character.
-            byte[] title = System.Text.Encoding.Unicode.GetBytes(infoText);
+            // The title is passed to the native side as UTF-16 bytes, two bytes per character,
+            // ending in the NUL that the native side reads up to.
+            byte[] title = System.Text.Encoding.Unicode.GetBytes(infoText + "\0");
             // Round trip through Win32 colour values: ToWin32 packs the colour as 0x00BBGGRR, so
             // white (255,255,255) becomes 0x00FFFFFF. FromWin32 turns the returned value back into
             // a colour with alpha 255.
