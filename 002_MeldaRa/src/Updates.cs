@@ -27,7 +27,8 @@ namespace MeldaRa
                     return false;
                 }
 
-                string[] stringSeparators = new string[] { Environment.NewLine };
+                // The list may end its lines in CR LF or in LF alone, whatever this machine uses.
+                string[] stringSeparators = new string[] { "\r\n", "\n" };
                 string[] results;
 
 	            results = DownloadedString.Split(stringSeparators, StringSplitOptions.None);
