@@ -144,8 +144,8 @@ namespace MeldaRa
             textWriter.WriteEndDocument();
             textWriter.Close();
             // A writer over a StringBuilder declares utf-16 whatever Encoding says. This rewrites
-            // the declaration so callers can save the text as UTF-8.
-            sb.Replace("utf-16", "utf-8");
+            // the declaration alone, up to its "?>", so callers can save the text as UTF-8.
+            sb.Replace("utf-16", "utf-8", 0, sb.ToString().IndexOf("?>"));
             return sb.ToString();
 
         }
