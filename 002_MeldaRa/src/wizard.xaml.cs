@@ -80,6 +80,7 @@ namespace MeldaRa
             {
                 jst.MelrarenDeviceInfo = new MelraRenDeviceInfo(jst.DeviceName, jst.DeviceTypeName, "", jst.Index);
                 deviceInfo = jst.MelrarenDeviceInfo;
+                SensitivitySwitchType = deviceInfo.ConfigInfo.SensitivitySwitchType;
             }
             else
             {
