@@ -293,6 +293,9 @@ namespace MeldaRa
 
             if (save_file_dialog.ShowDialog() == true)
             {
+                // The on-screen background is swapped for white only for the capture and put back
+                // in finally, whether or not the file is written.
+                Brush bkgBrush = layout_grid.Background;
                 try
                 {
                     // The bitmap is sized from the grid's current layout at 96 DPI, so one
@@ -303,9 +306,6 @@ namespace MeldaRa
                             (int)layout_grid.ActualWidth, canvas_height,
                             96, 96, PixelFormats.Pbgra32);
 
-                    // The on-screen background is swapped for white only for the capture and put
-                    // back after the file is written.
-                    Brush bkgBrush = layout_grid.Background;
                     layout_grid.Background = Brushes.White;
 
                     // Only the help item at the selected index has its text turned black. The
@@ -326,7 +326,14 @@ namespace MeldaRa
                     {
                         pngEncoder.Save(file_stream);
                     }
-
+                }
+                catch (Exception exp)
+                {
+                    Utils.Error_log(exp);
+                    new CustomMsgBox(this, exp.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Error).ShowDialog();
+                }
+                finally
+                {
                     layout_grid.Background = bkgBrush;
 
                     if (comment_comboBox.SelectedIndex >= 0)
@@ -334,11 +341,6 @@ namespace MeldaRa
                         helpItems[comment_comboBox.SelectedIndex]?.
                                 SetTextColor(Colors.White);
                     }
-                }
-                catch (Exception exp)
-                {
-                    Utils.Error_log(exp);
-                    new CustomMsgBox(this, exp.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Error).ShowDialog();
                 }
             }
         }
