@@ -27,7 +27,7 @@ namespace MeldaRa
         public string Read(string KeyName)
         {
             RegistryKey rk = BaseRegistryKey;
-            RegistryKey sk1 = rk.OpenSubKey(SubKey);
+            using RegistryKey sk1 = rk.OpenSubKey(SubKey);
 
             if (sk1 == null)
             {
@@ -56,7 +56,7 @@ namespace MeldaRa
             {
                 RegistryKey rk = BaseRegistryKey;
                 // Change SubKey to Create To Make It Create The Directory Value instead of just opening it
-                RegistryKey sk1 = rk.CreateSubKey(SubKey);
+                using RegistryKey sk1 = rk.CreateSubKey(SubKey);
 
                 // Save the value
                 sk1.SetValue(KeyName.ToUpper(), Value);
@@ -79,7 +79,7 @@ namespace MeldaRa
                 // CreateSubKey creates the subkey when it is absent, so a missing key still
                 // reaches DeleteValue. DeleteValue throws for a missing value, which lands in the
                 // catch and returns false.
-                RegistryKey sk1 = rk.CreateSubKey(SubKey);
+                using RegistryKey sk1 = rk.CreateSubKey(SubKey);
                 if (sk1 == null)
                 {
                     return true;
@@ -105,7 +105,7 @@ namespace MeldaRa
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                using RegistryKey sk1 = rk.OpenSubKey(SubKey);
                 // If the RK is null, then it already not exist.
                 if (sk1 != null)
                 {
@@ -130,7 +130,7 @@ namespace MeldaRa
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                using RegistryKey sk1 = rk.OpenSubKey(SubKey);
                 if (sk1 != null)
                 {
                     return sk1.SubKeyCount;
@@ -153,7 +153,7 @@ namespace MeldaRa
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                using RegistryKey sk1 = rk.OpenSubKey(SubKey);
                 if (sk1 != null)
                 {
                     return sk1.ValueCount;
@@ -177,7 +177,7 @@ namespace MeldaRa
         /// </summary>
         public void RegisterInStartup(bool isChecked)
         {
-            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+            using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             if (isChecked)
             {
                 registryKey.SetValue("MelraRen XInput Emulator Adaptive", Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\NorvaLor.exe");

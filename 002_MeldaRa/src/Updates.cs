@@ -17,7 +17,7 @@ namespace MeldaRa
             string DownloadedString;
             try
             {
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
 
                 // A failed download, an empty list or a malformed line all end in false.
                 DownloadedString = client.DownloadString("https://updates.example/versions.txt");

@@ -176,7 +176,7 @@ namespace MeldaRa
             bool isAdmin;
             try
             {
-                WindowsIdentity user = WindowsIdentity.GetCurrent();
+                using WindowsIdentity user = WindowsIdentity.GetCurrent();
                 WindowsPrincipal principal = new WindowsPrincipal(user);
                 isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
             }
