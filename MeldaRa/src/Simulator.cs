@@ -583,7 +583,7 @@ namespace MeldaRa
                 // A ConfigIndex of -1 marks a device with no config, so nothing is written to its
                 // slot.
                 if (joysticks[jstIndex].ConfigIndex == -1) return;
-                DeviceConfigData jsonConfig = joysticks[jstIndex].MelrarenDeviceInfo.ConfigInfo;
+                DeviceConfigData deviceConfig = joysticks[jstIndex].MelrarenDeviceInfo.ConfigInfo;
                 int buttonCount = 0;
                 foreach (MappingItem item in joysticks[jstIndex].MappingList)
                 {
@@ -612,15 +612,15 @@ namespace MeldaRa
                             double sens = 1;
                             byte leftSens = 100;
                             byte rightSens = 100;
-                            if (jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
+                            if (deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                             {
-                                leftSens = jsonConfig.Left_T2_Sensitivity;
-                                rightSens = jsonConfig.Right_T2_Sensitivity;
+                                leftSens = deviceConfig.Left_T2_Sensitivity;
+                                rightSens = deviceConfig.Right_T2_Sensitivity;
                             }
                             else
                             {
-                                leftSens = jsonConfig.Left_T1_Sensitivity;
-                                rightSens = jsonConfig.Right_T1_Sensitivity;
+                                leftSens = deviceConfig.Left_T1_Sensitivity;
+                                rightSens = deviceConfig.Right_T1_Sensitivity;
                             }
                             int propVal = (int)((PropertyInfo)item.Source).GetValue(joysticks[jstIndex]._InputDeviceState, null);
                             string targetName = item.Target.ToString();
@@ -629,7 +629,7 @@ namespace MeldaRa
                                 // A pedal value above DeadzoneFrom counts as released and gives 0.
                                 // Only values from 32767 down to 0 are mapped.
                                 if (propVal > item.DeadzoneFrom) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = (double)(leftSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = leftSens / 100.0;
                                 // Maps 32767..0 onto 0..255. For example, 16384 gives
                                 // (32767-16384)/128.4 = 127.6, which truncates to 127. At full
                                 // travel with a factor of 1.5, 32767*1.5/128.4 = 382 is clamped to
@@ -642,19 +642,19 @@ namespace MeldaRa
                                 // values from 32768 up to 65535 are mapped; for example, 65535
                                 // gives 32767/128.4, which truncates to 255.
                                 if (propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = (double)(leftSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = leftSens / 100.0;
                                 inputControls[outIndex].left_trigger = (byte)LimitTriggerSetValue((int)((propVal - (short.MaxValue + 1)) * sens / 128.4));
                             }
                             else if (targetName == "Right")
                             {
                                 if (propVal > item.DeadzoneFrom) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = (double)(rightSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = rightSens / 100.0;
                                 inputControls[outIndex].right_trigger = (byte)LimitTriggerSetValue((int)((short.MaxValue - propVal) * sens / 128.4));
                             }
                             else if (targetName == "Right Inverted")
                             {
                                 if (propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = (double)(rightSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = rightSens / 100.0;
                                 inputControls[outIndex].right_trigger = (byte)LimitTriggerSetValue((int)((propVal - (short.MaxValue + 1)) * sens / 128.4));
                             }
                         }
@@ -712,15 +712,15 @@ namespace MeldaRa
                             double sens = 1;
                             byte leftSens = 100;
                             byte rightSens = 100;
-                            if (jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
+                            if (deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                             {
-                                leftSens = jsonConfig.Left_T2_Sensitivity;
-                                rightSens = jsonConfig.Right_T2_Sensitivity;
+                                leftSens = deviceConfig.Left_T2_Sensitivity;
+                                rightSens = deviceConfig.Right_T2_Sensitivity;
                             }
                             else
                             {
-                                leftSens = jsonConfig.Left_T1_Sensitivity;
-                                rightSens = jsonConfig.Right_T1_Sensitivity;
+                                leftSens = deviceConfig.Left_T1_Sensitivity;
+                                rightSens = deviceConfig.Right_T1_Sensitivity;
                             }
                             string targetName = item.Target.ToString();
                             if (targetName == "Left")
@@ -728,7 +728,7 @@ namespace MeldaRa
                                 // An axis trigger expects 0..65535. Above DeadzoneFrom it is
                                 // forced to 65535, which gives output 0.
                                 if (propVal > item.DeadzoneFrom) propVal = ushort.MaxValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = (double)(leftSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = leftSens / 100.0;
                                 // The integer division by 257 maps 65535 to 255. For example,
                                 // 12850/257 = 50, giving 255-50 = 205, and 164 at a factor of 0.8.
                                 int setVal = (int)Math.Round((((byte.MaxValue - (propVal / 257))) * sens));
@@ -737,7 +737,7 @@ namespace MeldaRa
                             else if (targetName == "Right")
                             {
                                 if (propVal > item.DeadzoneFrom) propVal = ushort.MaxValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = (double)(rightSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = rightSens / 100.0;
                                 int setVal = (int)Math.Round((((byte.MaxValue - (propVal / 257))) * sens));
                                 inputControls[outIndex].right_trigger = (byte)LimitTriggerSetValue(setVal);
                             }
@@ -746,14 +746,14 @@ namespace MeldaRa
                                 // An inverted axis trigger below DeadzoneTo is forced to 0.
                                 // Otherwise, propVal/257 scales 0..65535 straight onto 0..255.
                                 if (propVal < item.DeadzoneTo) propVal = ushort.MinValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = (double)(leftSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Right) sens = leftSens / 100.0;
                                 int setVal = (int)Math.Round(((propVal / 257)) * sens);
                                 inputControls[outIndex].left_trigger = (byte)LimitTriggerSetValue(setVal);
                             }
                             else if (targetName == "Right Inverted")
                             {
                                 if (propVal < item.DeadzoneTo) propVal = ushort.MinValue;
-                                if (jsonConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = (double)(rightSens / 100.0);
+                                if (deviceConfig.SensitivitySwitchTrigger != DeviceConfigData.SENS_SW_MODE.Left) sens = rightSens / 100.0;
                                 int setVal = (int)Math.Round(((propVal / 257)) * sens);
                                 inputControls[outIndex].right_trigger = (byte)LimitTriggerSetValue(setVal);
                             }
@@ -773,9 +773,9 @@ namespace MeldaRa
                                 // Skip, when the switch is assigned to the other stick, or when
                                 // level One is selected. Level two applies only when none of these
                                 // hold.
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_X1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Left_X2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Left_X1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Left_X2_Sensitivity / 100.0;
                                 // Recentres 0..65535 onto -32768..32767. For example, 49152 gives
                                 // 16384, or 24576 at a factor of 1.5. Large factors are clamped by
                                 // LimitSetValue.
@@ -787,27 +787,27 @@ namespace MeldaRa
                                 // The inverted form centres on 32767, so the dead zone gives 0 and
                                 // the full range maps from 32767 down to -32768.
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_X1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Left_X2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Left_X1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Left_X2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
                                 inputControls[outIndex].ThumbLX = (Int16)LimitSetValue(setVal);
                             }
                             else if (targetName == "Left Y")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_Y1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Left_Y2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Left_Y1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Left_Y2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
                                 inputControls[outIndex].ThumbLY = (Int16)LimitSetValue(setVal);
                             }
                             else if (targetName == "Left Y Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Left_Y1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Left_Y2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Right ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Left_Y1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Left_Y2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
                                 inputControls[outIndex].ThumbLY = (Int16)LimitSetValue(setVal);
                             }
@@ -817,36 +817,36 @@ namespace MeldaRa
                                 // Same selection as for the left stick, except that the right
                                 // stick falls back to level one when the switch is assigned to the
                                 // left stick.
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_X1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Right_X2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Right_X1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Right_X2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
                                 inputControls[outIndex].ThumbRX = (Int16)LimitSetValue(setVal);
                             }
                             else if (targetName == "Right X Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_X1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Right_X2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Right_X1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Right_X2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
                                 inputControls[outIndex].ThumbRX = (Int16)LimitSetValue(setVal);
                             }
                             else if (targetName == "Right Y")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue + 1;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_Y1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Right_Y2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Right_Y1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Right_Y2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((propVal - (short.MaxValue + 1))) * sens);
                                 inputControls[outIndex].ThumbRY = (Int16)LimitSetValue(setVal);
                             }
                             else if (targetName == "Right Y Inverted")
                             {
                                 if (propVal > item.DeadzoneFrom && propVal < item.DeadzoneTo) propVal = short.MaxValue;
-                                if (jsonConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || jsonConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
-                                    jsonConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = (double)(jsonConfig.Right_Y1_Sensitivity / 100.0);
-                                else sens = (double)(jsonConfig.Right_Y2_Sensitivity / 100.0);
+                                if (deviceConfig.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || deviceConfig.SensitivitySwitchStick == DeviceConfigData.SENS_SW_MODE.Left ||
+                                    deviceConfig.SelectedSensitivity == DeviceConfigData.SEL_SENS.One) sens = deviceConfig.Right_Y1_Sensitivity / 100.0;
+                                else sens = deviceConfig.Right_Y2_Sensitivity / 100.0;
                                 setVal = (int)Math.Round(((short.MaxValue - propVal)) * sens);
                                 inputControls[outIndex].ThumbRY = (Int16)LimitSetValue(setVal);
                             }
