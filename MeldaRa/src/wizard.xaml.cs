@@ -9,7 +9,7 @@ namespace MeldaRa
     {
         /// <summary>
         /// This must equal the number of XboxControls members. The step index is cast to that enum,
-        /// and Steps[25] is the sensitivity step.
+        /// and its last member, Sensitivity_Mode, is the sensitivity step.
         /// </summary>
         const byte numOfSteps = 26;
 
@@ -201,7 +201,7 @@ namespace MeldaRa
             if (skip_radioButton.IsChecked == true)
             {
                 // null rather than "" marks the step as unassigned; SaveStep skips both.
-                Steps[25] = null;
+                Steps[(int)XboxControls.Sensitivity_Mode] = null;
                 SensitivitySwitchType = DeviceConfigData.SENS_SW_TYPE.Skip;
             }
             else
@@ -393,18 +393,18 @@ namespace MeldaRa
             string[] arrOfStr;
             int val;
 
-            var axesValues2 = new string[8];
+            var currentValues = new string[8];
 
             for (int i = 0; i < values.Length; i++)
             {
                 if (values[i].Length > 0)
                 {
                     arrOfStr = values[i].Split(' ');
-                    axesValues2[i] = arrOfStr[1];
+                    currentValues[i] = arrOfStr[1];
                 }
                 else
                 {
-                    axesValues2[i] = "";
+                    currentValues[i] = "";
                 }
             }
 
@@ -413,21 +413,21 @@ namespace MeldaRa
                 // A blank or non-numeric entry on either side is skipped. A null baseline entry is
                 // skipped as well, which happens when values holds more entries than the baseline.
                 if (axesValues[i] == null ||
-                    axesValues2[i].Length == 0 ||
+                    currentValues[i].Length == 0 ||
                     axesValues[i].Length == 0 ||
-                    int.TryParse(axesValues2[i], out _) == false) continue;
+                    int.TryParse(currentValues[i], out _) == false) continue;
 
-                int val2 = Convert.ToInt32(axesValues2[i]);
+                int currentValue = Convert.ToInt32(currentValues[i]);
 
                 // Current readings from 25000 to 40000 inclusive are never picked, however far
                 // they moved from the baseline.
-                if (val2 >= 25000 && val2 <= 40000) continue;
+                if (currentValue >= 25000 && currentValue <= 40000) continue;
                 if (int.TryParse(axesValues[i], out _) == false) continue;
 
                 // This is the change from the baseline taken at step A. For example, baseline 1000
                 // and reading 50000 give +49000 and " [+]". Baseline 50000 and reading 1000 give
                 // -49000 and " [-]".
-                val = val2 - Convert.ToInt32(axesValues[i]);
+                val = currentValue - Convert.ToInt32(axesValues[i]);
 
                 int abs = Math.Abs(val);
 
@@ -709,7 +709,7 @@ namespace MeldaRa
             }
             else if (index >= (int)XboxControls.Dpad_Up && index <= (int)XboxControls.Dpad_DownRight)
             {
-                XboxControls direction = (XboxControls)Enum.ToObject(typeof(XboxControls), index);
+                XboxControls direction = (XboxControls)index;
                 string directionStr = direction.ToString();
                 next_button.Content = Translations.GetTextById(122, "Next");
                 // The image name comes from the enum name. For example, Dpad_UpLeft loads
@@ -785,7 +785,7 @@ namespace MeldaRa
             // Unassigned steps produce no grid item.
             if (string.IsNullOrEmpty(Steps[index])) return;
 
-            XboxControls ctrlStep = (XboxControls)Enum.ToObject(typeof(XboxControls), index);
+            XboxControls ctrlStep = (XboxControls)index;
             string ctrlStepStr = ctrlStep.ToString().Replace("_", " ");
             int direction = GetAxisDirection(Steps[index]);
 
@@ -819,7 +819,7 @@ namespace MeldaRa
         private void SaveStepsToConfig()
         {
             // This runs after the final capture has been copied into Steps. A Skip choice
-            // therefore still nulls Steps[25], and SaveStep drops that step.
+            // therefore still nulls the Sensitivity_Mode step, and SaveStep drops that step.
             ReadRadioButtonsValues();
 
             deviceInfo.ConfigInfo.SensitivitySwitchType = SensitivitySwitchType;
