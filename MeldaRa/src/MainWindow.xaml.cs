@@ -86,11 +86,11 @@ namespace MeldaRa
             SystemEvents.PowerModeChanged += OnPowerModeChange;
             SystemEvents.SessionEnding += OnSessionEnding;
 
-            ChangeV_From(true, "Integration_menuItem");
+            ChangeCheckMarkFrom(true, "Integration_menuItem");
 
             MenuItem item = GetMenuItemByName("Autostart_menuItem");
             item.IsChecked = myRegistry.IsRegisteredInStartup();
-            ChangeV_From(!item.IsChecked, "Autostart_menuItem");
+            ChangeCheckMarkFrom(!item.IsChecked, "Autostart_menuItem");
 
             notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
             // An icon kept in resources is shown only once created; efficiency mode would
@@ -471,7 +471,7 @@ namespace MeldaRa
         public void ResetConfig(bool saveSettings)
         {
             SwitchToSettingsMode();
-            ChangeV_From(true, "Mouse_menuItem");
+            ChangeCheckMarkFrom(true, "Mouse_menuItem");
 
             Simulator.ResetDS4Settings(joysticks);
             pollingRate_numericUpDown.CurrentValue = 1;
@@ -496,8 +496,8 @@ namespace MeldaRa
             filePath = "";
             fileName = jstStr;
             status_label.Content = filePath;
-            ChangeV_From(true, "Integration_menuItem");
-            ChangeV_From(true, "EmulateSingleGamepad_menuItem");
+            ChangeCheckMarkFrom(true, "Integration_menuItem");
+            ChangeCheckMarkFrom(true, "EmulateSingleGamepad_menuItem");
             Simulator.EmulateSingleDevice = false;
 
             vibration_checkBox.IsChecked = false;
@@ -944,7 +944,7 @@ namespace MeldaRa
             }
         }
 
-        private MenuItem ChangeV_From(bool value, string name)
+        private MenuItem ChangeCheckMarkFrom(bool value, string name)
         {
             MenuItem item = GetMenuItemByName(name);
             if (item == null)
@@ -964,7 +964,7 @@ namespace MeldaRa
             return item;
         }
 
-        private MenuItem SetV(bool value, string name)
+        private MenuItem SetCheckMark(bool value, string name)
         {
             MenuItem item = GetMenuItemByName(name);
             if (item == null)
@@ -1757,7 +1757,7 @@ namespace MeldaRa
         private void EmulateSingleGamepad_menuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mi = GetMenuItemByName("EmulateSingleGamepad_menuItem");
-            ChangeV_From(mi.IsChecked, "EmulateSingleGamepad_menuItem");
+            ChangeCheckMarkFrom(mi.IsChecked, "EmulateSingleGamepad_menuItem");
             Simulator.EmulateSingleDevice = mi.IsChecked;
             notSaved = true;
             StartReconnectFromMenuTimer();
@@ -1784,7 +1784,7 @@ namespace MeldaRa
 
         private void CheckForUpdates_menuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = ChangeV_From(IsCheckForUpdates, "CheckForUpdates_menuItem");
+            MenuItem mi = ChangeCheckMarkFrom(IsCheckForUpdates, "CheckForUpdates_menuItem");
             IsCheckForUpdates = mi.IsChecked;
             SaveAppSettings();
             CheckForUpdates();
@@ -2017,7 +2017,7 @@ namespace MeldaRa
         private void Autostart_menuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mi = GetMenuItemByName("Autostart_menuItem");
-            ChangeV_From(mi.IsChecked, "Autostart_menuItem");
+            ChangeCheckMarkFrom(mi.IsChecked, "Autostart_menuItem");
             try
             {
                 myRegistry.RegisterInStartup(mi.IsChecked);
@@ -2041,7 +2041,7 @@ namespace MeldaRa
 
         private void Autoconnect_menuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = ChangeV_From(IsAutoconnect, "Autoconnect_menuItem");
+            MenuItem mi = ChangeCheckMarkFrom(IsAutoconnect, "Autoconnect_menuItem");
             IsAutoconnect = mi.IsChecked;
             if (IsAutoconnect && (joysticks == null))
             {
@@ -2099,12 +2099,12 @@ namespace MeldaRa
                     element_str = XMLmanager.GetElementByName(xmlStr, "EmulateSingleDevice");
                     if (element_str.Length > 0)
                     {
-                        ChangeV_From(!(Convert.ToBoolean(element_str)), "EmulateSingleGamepad_menuItem");
+                        ChangeCheckMarkFrom(!(Convert.ToBoolean(element_str)), "EmulateSingleGamepad_menuItem");
                         Simulator.EmulateSingleDevice = Convert.ToBoolean(element_str);
                     }
                     else
                     {
-                        ChangeV_From(true, "EmulateSingleGamepad_menuItem");
+                        ChangeCheckMarkFrom(true, "EmulateSingleGamepad_menuItem");
                         Simulator.EmulateSingleDevice = false;
                     }
 
@@ -2245,7 +2245,7 @@ namespace MeldaRa
                     if (element_str.Length > 0)
                     {
                         IsAutoconnect = Convert.ToBoolean(element_str);
-                        SetV(IsAutoconnect, "Autoconnect_menuItem");
+                        SetCheckMark(IsAutoconnect, "Autoconnect_menuItem");
                     }
                     if (IsAutoconnect && (joysticks == null))
                     {
@@ -2259,11 +2259,11 @@ namespace MeldaRa
                     element_str = XMLmanager.GetElementByName(xmlStr, "CheckForUpdates");
                     if (element_str == "Yes")
                     {
-                        ChangeV_From(false, "CheckForUpdates_menuItem");
+                        ChangeCheckMarkFrom(false, "CheckForUpdates_menuItem");
                     }
                     else
                     {
-                        ChangeV_From(true, "CheckForUpdates_menuItem");
+                        ChangeCheckMarkFrom(true, "CheckForUpdates_menuItem");
                     }
                     MenuItem mi = GetMenuItemByName("CheckForUpdates_menuItem");
                     IsCheckForUpdates = mi.IsChecked;
