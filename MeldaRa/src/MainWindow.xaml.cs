@@ -2551,51 +2551,51 @@ namespace MeldaRa
                     {
                         if ((menuitem as MenuItem).Name == "English_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 0 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.English ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Russian_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 1 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Russian ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "German_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 2 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.German ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Spanish_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 3 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Spanish ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Indonesian_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 4 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Indonesian ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Romanian_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 5 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Romanian ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Portuguese_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 6 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Portuguese ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Italian_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 7 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Italian ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Polish_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 8 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Polish ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "French_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 9 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.French ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Japanese_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 10 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Japanese ? "images/chk.png" : null;
                         }
                         else if ((menuitem as MenuItem).Name == "Korean_menuItem")
                         {
-                            (menuitem as MenuItem).Icon = Translations.curLangIndex == 11 ? "images/chk.png" : null;
+                            (menuitem as MenuItem).Icon = Translations.curLangIndex == (int)TranslateUILanguage.Korean ? "images/chk.png" : null;
                         }
                     }
                 }

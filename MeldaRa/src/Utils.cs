@@ -200,28 +200,28 @@ namespace MeldaRa
                 {
                     PromptBuilder pb = new PromptBuilder();
 
-                    // Index 0 and any unlisted index use en-US.
-                    if (Translations.curLangIndex == 1)
+                    // English and any unlisted index use en-US.
+                    if (Translations.curLangIndex == (int)TranslateUILanguage.Russian)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("ru-RU"));
-                    else if (Translations.curLangIndex == 2)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.German)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("de-DE"));
-                    else if (Translations.curLangIndex == 3)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Spanish)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("es-ES"));
-                    else if (Translations.curLangIndex == 4)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Indonesian)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("id-ID"));
-                    else if (Translations.curLangIndex == 5)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Romanian)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("ro-RO"));
-                    else if (Translations.curLangIndex == 6)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Portuguese)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("pt-BR"));
-                    else if (Translations.curLangIndex == 7)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Italian)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("it-IT"));
-                    else if (Translations.curLangIndex == 8)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Polish)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("pl-PL"));
-                    else if (Translations.curLangIndex == 9)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.French)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("fr-FR"));
-                    else if (Translations.curLangIndex == 10)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Japanese)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("ja-JP"));
-                    else if (Translations.curLangIndex == 11)
+                    else if (Translations.curLangIndex == (int)TranslateUILanguage.Korean)
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("ko-KR"));
                     else
                         pb = new PromptBuilder(new System.Globalization.CultureInfo("en-US"));
