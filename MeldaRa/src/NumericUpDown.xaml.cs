@@ -144,25 +144,25 @@ namespace MeldaRa
 
 		private void NUDTextBox_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			int num;
+			int newValue;
             // Non-numeric text reverts to the last accepted value, and empty text becomes
             // minValue. Out-of-range text snaps to the nearer bound: with 0..100, typing 150 gives
             // 100. Each correction re-enters this handler, so TextChanged can fire twice for one
             // edit.
             if (NUDTextBox.Text != "")
             {
-				int num0;
-				if (!int.TryParse(NUDTextBox.Text, out num0))
+				int typedValue;
+				if (!int.TryParse(NUDTextBox.Text, out typedValue))
                 {
                     NUDTextBox.Text = curValue.ToString();
                 }
                 else
                 {
-                    if (num0 > maxValue)
+                    if (typedValue > maxValue)
                     {
                         NUDTextBox.Text = maxValue.ToString();
                     }
-                    if (num0 < minValue)
+                    if (typedValue < minValue)
                     {
                         NUDTextBox.Text = minValue.ToString();
                     }
@@ -175,10 +175,10 @@ namespace MeldaRa
             // Assigning Text moves the caret to the start, so it is put back at the end for
             // typing.
             NUDTextBox.SelectionStart = NUDTextBox.Text.Length;
-            num = Convert.ToInt32(NUDTextBox.Text);
-			if (num >= minValue && num <= maxValue)
+            newValue = Convert.ToInt32(NUDTextBox.Text);
+			if (newValue >= minValue && newValue <= maxValue)
 			{
-				curValue = num;
+				curValue = newValue;
 			}
 			if (this.TextChanged != null)
 				this.TextChanged(this, EventArgs.Empty);

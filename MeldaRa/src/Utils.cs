@@ -302,18 +302,18 @@ namespace MeldaRa
             }
             else
             {
-                bool isXiD = false;
+                bool isXInput = false;
 
                 // Product digits come first, then vendor, so "0x0B13" and "0x045E" give
                 // "0b13045e".
-                string IDz = (productHexId.Replace("0x", "") + vendorHexId.Replace("0x", "")).ToLower();
-                if (IDz != null && IDz != "")
+                string productVendorHex = (productHexId.Replace("0x", "") + vendorHexId.Replace("0x", "")).ToLower();
+                if (productVendorHex != null && productVendorHex != "")
                 {
                     // HexNumber parses up to 8 digits as raw bits, so "ffffffff" gives -1, and the
                     // uint cast restores 0xFFFFFFFF. Non-hex text or more digits throws.
-                    isXiD = IsXInputController((uint)int.Parse(IDz, System.Globalization.NumberStyles.HexNumber));
+                    isXInput = IsXInputController((uint)int.Parse(productVendorHex, System.Globalization.NumberStyles.HexNumber));
                 }  
-                return isXiD;
+                return isXInput;
             }
         }
         //--------------------------------------------------------------------
