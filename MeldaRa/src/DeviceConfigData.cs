@@ -1,9 +1,9 @@
-using global::System;
-using global::System.Collections.Generic;
-using global::System.IO;
-using global::System.Linq;
-using global::System.Text;
-using global::System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
 
 namespace MeldaRa
 {
@@ -201,10 +201,9 @@ namespace MeldaRa
             get { lock (lockObj) return m_sensitivitySwitchBehavior; }
             set { lock (lockObj) m_sensitivitySwitchBehavior = value; }
         }
-        /// <summary>
-        /// The SensitivitySwitchStick property is declared after the behaviour field on this line.
-        /// </summary>
-        private DeviceConfigData.SENS_SW_BEHABIOR m_sensitivitySwitchBehavior; public DeviceConfigData.SENS_SW_MODE SensitivitySwitchStick { get { lock (lockObj) return m_sensitivitySwitchStick; } set { lock (lockObj) m_sensitivitySwitchStick = value; } }
+        private DeviceConfigData.SENS_SW_BEHABIOR m_sensitivitySwitchBehavior;
+
+        public DeviceConfigData.SENS_SW_MODE SensitivitySwitchStick { get { lock (lockObj) return m_sensitivitySwitchStick; } set { lock (lockObj) m_sensitivitySwitchStick = value; } }
         private DeviceConfigData.SENS_SW_MODE m_sensitivitySwitchStick = DeviceConfigData.SENS_SW_MODE.Both;
 
         public DeviceConfigData.SENS_SW_MODE SensitivitySwitchTrigger { get { lock (lockObj) return m_sensitivitySwitchTrigger; } set { lock (lockObj) m_sensitivitySwitchTrigger = value; } }
