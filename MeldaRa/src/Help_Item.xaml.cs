@@ -86,12 +86,10 @@ namespace MeldaRa
             m_deviceConfigData = deviceConfigData;
             m_attach_pos = null;
 
-            TextBlock lbl = new TextBlock{
+            dynamicLabel = new TextBlock{
                 Name = "CurrentLabel",
                 Text = deviceConfigData.GridItems[index].Comment
             };
-
-            dynamicLabel = lbl;
 
             dynamicLabel.Loaded += DynamicLabel_Loaded;
             // An empty OverlayRect means no saved position, so the label starts at (10,10) and

@@ -2131,9 +2131,8 @@ namespace MeldaRa
                     return;
                 }
                 XMLmanager xmlManager = new XMLmanager();
-                string xmlName = path;
 
-                xmlManager.StartFileDoc(xmlName, "Joystick settings and mapping", "Configuration");
+                xmlManager.StartFileDoc(path, "Joystick settings and mapping", "Configuration");
 
                 xmlManager.WriteStartElement("", "Settings", "");
                 xmlManager.WriteElement("NumOfDevices", joysticks.Length.ToString());

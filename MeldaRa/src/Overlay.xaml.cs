@@ -301,9 +301,8 @@ namespace MeldaRa
                     // The bitmap is sized from the grid's current layout at 96 DPI, so one
                     // device-independent unit becomes one pixel. A grid laid out at 960x600 gives
                     // a 960x600 PNG.
-                    int canvas_height = (int)layout_grid.ActualHeight;
                     RenderTargetBitmap rtb = new RenderTargetBitmap(
-                            (int)layout_grid.ActualWidth, canvas_height,
+                            (int)layout_grid.ActualWidth, (int)layout_grid.ActualHeight,
                             96, 96, PixelFormats.Pbgra32);
 
                     layout_grid.Background = Brushes.White;
@@ -348,8 +347,8 @@ namespace MeldaRa
         private void HelpItemSelected(object sender, EventArgs e)
         {
             // Clicking a help box selects its row in the combo boxes by its index.
-            Help_Item _helpItem = sender as Help_Item;
-            comment_comboBox.SelectedIndex = _helpItem.GetIndex();
+            Help_Item helpItem = sender as Help_Item;
+            comment_comboBox.SelectedIndex = helpItem.GetIndex();
         }
 
         private void HelpItemDragged(object sender, EventArgs e)
@@ -426,8 +425,6 @@ namespace MeldaRa
             // TextColorRGB is static, so the chosen colour is shared by every Overlay window, not
             // just this one.
             TextColorRGB = new RgbColor(selectionColor.R, selectionColor.G, selectionColor.B);
-            System.Windows.Media.Color mediaColorObject = System.Windows.Media.Color.FromRgb(
-                    selectionColor.R, selectionColor.G, selectionColor.B);
         }
 
         [DllImport("melrarenHelper.dll")]
@@ -438,8 +435,6 @@ namespace MeldaRa
             // WindowInteropHelper only returns a usable handle once the window has been shown, so
             // the handle is captured here and not in the constructor.
             Handle = (new WindowInteropHelper(overlay_window)).Handle;
-            System.Windows.Media.Color mediaColorObject = System.Windows.Media.Color.FromRgb(
-                    TextColorRGB.R, TextColorRGB.G, TextColorRGB.B);
         }
     }
 }
