@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml;
-using static MeldaRa.MelraRenDeviceInfo;
 
 namespace MeldaRa
 {

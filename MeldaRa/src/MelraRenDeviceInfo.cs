@@ -1,5 +1,3 @@
-using static XInputEmulator;
-
 namespace MeldaRa
 {
     /// <summary>
