@@ -73,27 +73,27 @@ namespace MeldaRa
             // file.
             lock (lockObj)
             {
-                string strPath2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
+                string strPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
                      + "\\MelraRen XInput Emulator Adaptive";
                 // CreateDirectory and the header line run only on first use, so a missing folder
                 // or file is recreated on demand.
-                if (!Directory.Exists(strPath2))
+                if (!Directory.Exists(strPath))
                 {
-                    Directory.CreateDirectory(strPath2);
+                    Directory.CreateDirectory(strPath);
                 }
 
-                strPath2 += "\\error_log.txt";
+                strPath += "\\error_log.txt";
     
                 ///////////////////////////////////////////////
-                if (!File.Exists(strPath2))
+                if (!File.Exists(strPath))
                 {
-                    using (StreamWriter sw = File.CreateText(strPath2))
+                    using (StreamWriter sw = File.CreateText(strPath))
                     {
                         sw.WriteLine("Error Log File Created");
                     }
                 }
                 
-                using (StreamWriter sw = File.AppendText(strPath2))
+                using (StreamWriter sw = File.AppendText(strPath))
                 {
                     string strExMessage = ex.GetType().Name;
 
@@ -109,23 +109,23 @@ namespace MeldaRa
         {
             lock (lockObj)
             {
-                string strPath2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
+                string strPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
                     + "\\MelraRen XInput Emulator Adaptive";
-                if (!Directory.Exists(strPath2))
+                if (!Directory.Exists(strPath))
                 {
-                    Directory.CreateDirectory(strPath2);
+                    Directory.CreateDirectory(strPath);
                 }
-                strPath2 += "\\error_log.txt";
+                strPath += "\\error_log.txt";
 
-                if (!File.Exists(strPath2))
+                if (!File.Exists(strPath))
                 {
-                    using (StreamWriter sw = File.CreateText(strPath2))
+                    using (StreamWriter sw = File.CreateText(strPath))
                     {
                        sw.WriteLine("Error Log File Created");
                     }
                 }
                 
-                using (StreamWriter sw = File.AppendText(strPath2))
+                using (StreamWriter sw = File.AppendText(strPath))
                 {
                     sw.WriteLine(DateTime.Now.ToString() + " " + str);
                 }
@@ -158,13 +158,13 @@ namespace MeldaRa
         //---------------------------------------------------------------------- 
         public static void OpenDiagResults()
         {
-            string strPath2 = CommonClass.getRootFolder() + "/melraren_diag.txt";
+            string strPathDiag = CommonClass.getRootFolder() + "/melraren_diag.txt";
 
-            if (File.Exists(strPath2))
+            if (File.Exists(strPathDiag))
             {
                 // UseShellExecute opens the text file with its associated program, not as an
                 // executable.
-                Process.Start(new ProcessStartInfo(strPath2) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(strPathDiag) { UseShellExecute = true });
             }
         }
 
